@@ -49,11 +49,14 @@ namespace HotelSources
 
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.WebbedsSunHotelsCode.Split(','), (CityCode) =>
                                 {
-                                    string strRQ_multi = GetSearchRQ(CityCode);
-                                    if (GetSupplierRS(strRQ_multi, HotelActionURL + "hotelavail", ref searchRS))
+                                    string strRQ_multi = GetSearchRQ(CityCode); string searchRS = string.Empty;
+                                    if (GetSupplierRS(strRQ_multi, HotelActionURL, ref searchRS))
                                     {
-                                        RequestXml += strRQ_multi; ResponseXml += searchRS;
-                                        GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        lock (response_multi)
+                                        {
+                                            RequestXml += strRQ_multi; ResponseXml += searchRS;
+                                            GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
+                                        }
                                     }
                                     else
                                     {
@@ -160,7 +163,7 @@ namespace HotelSources
                     {
                         Audit.Add(traceid, EventType.RoomList.ToString(), "error while generating search request: Exception- " + e.Message, e.ToString(), "WebbedsSunHotels", false, "", "", 0, 0);
                     }
-                    if (pSearchRS != string.Empty || GetSupplierRS(strRQ, HotelActionURL + "hotelavail", ref pSearchRS))
+                    if (pSearchRS != string.Empty || GetSupplierRS(strRQ, HotelActionURL, ref pSearchRS))
                     {
                         try
                         {
@@ -456,7 +459,7 @@ namespace HotelSources
                                         if (dr["Address"] != DBNull.Value) hotelroomrs.Address = Convert.ToString(dr["Address"]);
                                         if (dr["Description"] != DBNull.Value) hotelroomrs.HotelDescription = Convert.ToString(dr["Description"]);
                                         if (dr["CheckInTime"] != DBNull.Value) hotelroomrs.CheckInTime = Convert.ToString(dr["CheckInTime"]);
-                                        if (dr["CheckOutTime"] != DBNull.Value) hotelroomrs.CheckInTime = Convert.ToString(dr["CheckOutTime"]);
+                                        if (dr["CheckOutTime"] != DBNull.Value) hotelroomrs.CheckOutTime = Convert.ToString(dr["CheckOutTime"]);
                                         if (dr["HotelPicture"] != DBNull.Value)
                                         {
                                             hotelroomrs.Images = new Image[1];
