@@ -52,7 +52,7 @@ namespace HotelSources
                                     string strRQ_multi = GetSearchRQ(CityCode); string searchRS = string.Empty;
                                     if (GetSupplierRS(strRQ_multi, HotelActionURL, ref searchRS))
                                     {
-                                        lock (response_multi)
+                                        lock (response_multi.HotelStays)
                                         {
                                             RequestXml += strRQ_multi; ResponseXml += searchRS;
                                             GetSearchRS(searchRS, ref response_multi, ref SupplierCount, ref ParseCount);
