@@ -1,9 +1,9 @@
 // Stand-in for the hotel supplier's XML API (not the supplier): a small working replacement that answers the back end's
 // five calls by path, whatever host the request names, so the back end reaches it as its HTTP proxy.
 using System;
+using System.IO;
 using System.Text;
 using System.Xml.Linq;
-using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
