@@ -352,11 +352,11 @@ namespace HotelSources
                         BedType = string.Empty;
 
                         DateTime cutDeadline = new DateTime();
-                        foreach (XmlNode xRoom in xNode.SelectNodes("roomtypes/roomtype"))
+                        foreach (XmlNode xRoomType in xNode.SelectNodes("roomtypes/roomtype"))
                         {
-                            foreach (XmlNode xRoom1 in xRoom.SelectNodes("rooms/room"))
+                            foreach (XmlNode xRoom in xRoomType.SelectNodes("rooms/room"))
                             {
-                                foreach (XmlNode xMeal in xRoom1.SelectNodes("meals/meal"))
+                                foreach (XmlNode xMeal in xRoom.SelectNodes("meals/meal"))
                                 {
                                     MealDesc = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(MealInfo(xMeal.SelectSingleNode("id").InnerText.ToUpper()).ToUpper());
 
@@ -371,8 +371,8 @@ namespace HotelSources
 
                                         if (TotalPrice == 0 || TotalPrice > Convert.ToDecimal(RoomRate))
                                         {
-                                            if (xRoom1.SelectSingleNode("cancellation_policies/cancellation_policy/deadline") != null && xRoom1.SelectSingleNode("cancellation_policies/cancellation_policy/deadline").InnerText != "")
-                                                cutDeadline = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-int.Parse(xRoom1.SelectNodes("cancellation_policies/cancellation_policy")[0].SelectSingleNode("deadline").InnerText));
+                                            if (xRoom.SelectSingleNode("cancellation_policies/cancellation_policy/deadline") != null && xRoom.SelectSingleNode("cancellation_policies/cancellation_policy/deadline").InnerText != "")
+                                                cutDeadline = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-int.Parse(xRoom.SelectNodes("cancellation_policies/cancellation_policy")[0].SelectSingleNode("deadline").InnerText));
                                             else cutDeadline = Convert.ToDateTime(System.DateTime.Now);
 
                                             BedType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(MealDesc);
@@ -418,9 +418,9 @@ namespace HotelSources
                 var hotelroom = new List<HotelRoomRS>();
                 List<RoomsType> lstRoomTypeResponse = new List<RoomsType>();
                 List<RoomsType> lstRoomTypeDB = new List<RoomsType>();
-                XmlDocument test = new XmlDocument { XmlResolver = null };
+                XmlDocument searchDocument = new XmlDocument { XmlResolver = null };
                 pPriceRS = pPriceRS.Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", string.Empty).Replace("xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", string.Empty).Replace("xmlns=\"http://search.fitruums.com/1/\"", string.Empty);
-                test.LoadXml(pPriceRS.Replace("<?xml version='1.0' encoding='utf-8'?>", "").Replace("xmlns=\"http://parsec.es/hotelapi/OTA2014Compact\"", ""));
+                searchDocument.LoadXml(pPriceRS.Replace("<?xml version='1.0' encoding='utf-8'?>", "").Replace("xmlns=\"http://parsec.es/hotelapi/OTA2014Compact\"", ""));
                 hotelroomrs.EchoToken = _searchRequest.EchoToken;
                 hotelroomrs.TransactionIdentifier = traceid;
                 hotelroomrs.TimeStamp = System.DateTime.Now;
@@ -428,10 +428,10 @@ namespace HotelSources
                 var request = _searchRequest.Request;
                 BasicAmenity amenity = new BasicAmenity();
                 string strOtherAmenities = string.Empty;
-                XmlNode hotel = test.SelectSingleNode("//searchresult/hotels/hotel");
+                XmlNode hotel = searchDocument.SelectSingleNode("//searchresult/hotels/hotel");
                 if (hotel != null)
                 {
-                    XmlNodeList hotelnode = test.SelectNodes("//searchresult/hotels/hotel");
+                    XmlNodeList hotelnode = searchDocument.SelectNodes("//searchresult/hotels/hotel");
                     foreach (XmlNode xNode in hotelnode)
                     {
                         if (xNode.SelectSingleNode("hotel.id").InnerText == arrKey[1])
@@ -447,8 +447,8 @@ namespace HotelSources
                                 DataSet ds = new DataSet();
                                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                                 {
-                                    HotelStaticData _objData = new HotelStaticData(); _objData.HotelSource = HotelBookingEngine.HotelSource.WebbedSunHotel;
-                                    ds = _objData.GetTempHotelList();
+                                    HotelStaticData tempHotelData = new HotelStaticData(); tempHotelData.HotelSource = HotelBookingEngine.HotelSource.WebbedSunHotel;
+                                    ds = tempHotelData.GetTempHotelList();
                                 }
                                 try
                                 {
@@ -477,14 +477,14 @@ namespace HotelSources
                                     continue;
                                 }
                             }
-                            foreach (XmlNode room in xNode.SelectNodes("roomtypes/roomtype"))
+                            foreach (XmlNode xRoomType in xNode.SelectNodes("roomtypes/roomtype"))
                             {
-                                var xRoom = xmldoc.SelectNodes("//roomTypes/roomType").Cast<XmlNode>().Where(n => n.SelectSingleNode("id").InnerText == room.SelectSingleNode("roomtype.ID").InnerText).FirstOrDefault();
-                                if (xRoom != null)
+                                var roomTypeInfo = xmldoc.SelectNodes("//roomTypes/roomType").Cast<XmlNode>().Where(n => n.SelectSingleNode("id").InnerText == xRoomType.SelectSingleNode("roomtype.ID").InnerText).FirstOrDefault();
+                                if (roomTypeInfo != null)
                                 {
-                                    foreach (XmlNode xroom1 in room.SelectNodes("rooms/room"))
+                                    foreach (XmlNode xRoom in xRoomType.SelectNodes("rooms/room"))
                                     {
-                                        foreach (XmlNode meal in xroom1.SelectNodes("meals/meal"))
+                                        foreach (XmlNode meal in xRoom.SelectNodes("meals/meal"))
                                         {
                                             RoomsType roomtype = new RoomsType();
                                             roomType = new List<string>();
@@ -495,40 +495,40 @@ namespace HotelSources
                                             roomtype.TotalPrice = Convert.ToDecimal(meal.SelectSingleNode("prices/price").InnerText);
                                             for (int i = 0; i < _searchRequest.Request.Rooms.Length; i++)
                                             {
-                                                roomType.Add(xRoom.SelectSingleNode("name").InnerText);
+                                                roomType.Add(roomTypeInfo.SelectSingleNode("name").InnerText);
                                                 mealType.Add(MealInfo(meal.SelectSingleNode("id").InnerText));
                                             }
-                                            hotel = xroom1.SelectSingleNode("notes");
-                                            if (hotel != null && hotel.InnerText != "") roomtype.AdditionalDetails = hotel.InnerText;
+                                            XmlNode notes = xRoom.SelectSingleNode("notes");
+                                            if (notes != null && notes.InnerText != "") roomtype.AdditionalDetails = notes.InnerText;
                                             roomtype.RoomType = HotelRoomsInfo.GetHotelRoomInfo(roomType);
                                             if (mealType.All(x => x.Contains(MealInfo(meal.SelectSingleNode("id").InnerText)))) roomtype.FilterMealType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(MealInfo(meal.SelectSingleNode("id").InnerText)).ToUpper();
                                             roomtype.BoardBasis = HotelRoomsInfo.GetHotelRoomInfo(mealType);
 
-                                            roomtype.RoomTypeCode = xroom1.SelectSingleNode("id").InnerText + "|" + meal.SelectSingleNode("id").InnerText + "|" + meal.SelectSingleNode("prices/price").InnerText + "|" + hotelroomrs.SourceId.ToString() + "|" + GetInfo(meal.SelectSingleNode("prices/price").InnerText, meal.SelectSingleNode("prices/price/@currency").InnerText, xroom1.SelectNodes("cancellation_policies/cancellation_policy"));
+                                            roomtype.RoomTypeCode = xRoom.SelectSingleNode("id").InnerText + "|" + meal.SelectSingleNode("id").InnerText + "|" + meal.SelectSingleNode("prices/price").InnerText + "|" + hotelroomrs.SourceId.ToString() + "|" + GetInfo(meal.SelectSingleNode("prices/price").InnerText, meal.SelectSingleNode("prices/price/@currency").InnerText, xRoom.SelectNodes("cancellation_policies/cancellation_policy"));
 
                                             CancelPenaltiesType cpt = new CancelPenaltiesType();
                                             List<CancelPenaltyType> CancelPenalties = new List<CancelPenaltyType>();
-                                            XmlNodeList cancellationpolicylist = xroom1.SelectNodes("cancellation_policies/cancellation_policy");
+                                            XmlNodeList cancellationpolicylist = xRoom.SelectNodes("cancellation_policies/cancellation_policy");
                                             if (cancellationpolicylist != null && cancellationpolicylist.Count > 0)
                                             {
                                                 int count = 0;
-                                                foreach (XmlNode list in cancellationpolicylist)
+                                                foreach (XmlNode policy in cancellationpolicylist)
                                                 {
-                                                    if (list.SelectSingleNode("deadline") != null && list.SelectSingleNode("deadline").InnerText == "") continue;
+                                                    if (policy.SelectSingleNode("deadline") != null && policy.SelectSingleNode("deadline").InnerText == "") continue;
 
-                                                    CancelPenaltyType cpt2 = new CancelPenaltyType();
-                                                    cpt2.AmountPercent = new AmountPercentType();
-                                                    cpt2.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
-                                                    cpt2.AmountPercent.Percent = Convert.ToInt32(list["percentage"].InnerText);
-                                                    DateTime FromDate = _searchRequest.Request.StayDateRange.Start;
-                                                    DateTime cutDeadline = (_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(list["deadline"].InnerText)));
+                                                    CancelPenaltyType cancelPenalty = new CancelPenaltyType();
+                                                    cancelPenalty.AmountPercent = new AmountPercentType();
+                                                    cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
+                                                    cancelPenalty.AmountPercent.Percent = Convert.ToInt32(policy["percentage"].InnerText);
+                                                    DateTime PenaltyEnd = _searchRequest.Request.StayDateRange.Start;
+                                                    DateTime cutDeadline = (_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText)));
                                                     if (cancellationpolicylist.Count > 0 && count != cancellationpolicylist.Count - 1)
                                                     {
-                                                        DateTime ToDate = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText)));
-                                                        FromDate = ToDate.AddDays(-1);
+                                                        DateTime NextDeadline = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText)));
+                                                        PenaltyEnd = NextDeadline.AddDays(-1);
                                                     }
 
-                                                    HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cpt2, _searchRequest.Agent, (cutDeadline != _searchRequest.Request.StayDateRange.Start ? (_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(list["deadline"].InnerText))) : System.DateTime.Now), FromDate, traceid, "WebbedsSunHotels", ref CancelPenalties);
+                                                    HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, _searchRequest.Agent, (cutDeadline != _searchRequest.Request.StayDateRange.Start ? (_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText))) : System.DateTime.Now), PenaltyEnd, traceid, "WebbedsSunHotels", ref CancelPenalties);
                                                     count++;
                                                 }
                                             }
@@ -665,9 +665,9 @@ namespace HotelSources
                         if (PreBookResult.Price != null) finalAmt = Convert.ToDecimal(PreBookResult.Price.Text);
                         if (PreBookResult.Notes != null && PreBookResult.Notes.Note.Text != null)
                         {
-                            foreach (string Notes in PreBookResult.Notes.Note.Text)
+                            foreach (string note in PreBookResult.Notes.Note.Text)
                             {
-                                response.ImportantInfo += Notes + "<br/>";
+                                response.ImportantInfo += note + "<br/>";
                             }
                         }
                         string supplierdeadline = string.Empty;
@@ -678,31 +678,31 @@ namespace HotelSources
                         if (list != null && list.Count > 0)
                         {
                             int count = 0;
-                            foreach (var A in list)
+                            foreach (var policy in list)
                             {
-                                if (A.Text != null && A.Text != null)
+                                if (policy.Text != null && policy.Text != null)
                                 {
-                                    if (response.ImportantInfo == null) response.ImportantInfo += A.Text;
-                                    else if (!response.ImportantInfo.Contains(A.Text)) response.ImportantInfo += "<br/>" + A.Text;
+                                    if (response.ImportantInfo == null) response.ImportantInfo += policy.Text;
+                                    else if (!response.ImportantInfo.Contains(policy.Text)) response.ImportantInfo += "<br/>" + policy.Text;
                                 }
-                                if (string.IsNullOrEmpty(A.Deadline.ToString())) continue;
-                                CancelPenaltyType cpt2 = new CancelPenaltyType();
-                                cpt2.AmountPercent = new AmountPercentType();
-                                cpt2.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
-                                cpt2.AmountPercent.Percent = Convert.ToInt32(A.Percentage);
+                                if (string.IsNullOrEmpty(policy.Deadline.ToString())) continue;
+                                CancelPenaltyType cancelPenalty = new CancelPenaltyType();
+                                cancelPenalty.AmountPercent = new AmountPercentType();
+                                cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
+                                cancelPenalty.AmountPercent.Percent = Convert.ToInt32(policy.Percentage);
 
                                 if (string.IsNullOrEmpty(supplierdeadline))
-                                    supplierdeadline = (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(A.Deadline))).ToString();
+                                    supplierdeadline = (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline))).ToString();
 
-                                DateTime FromDate = CheckRatesRequest.StayDateRange.Start;
-                                DateTime ToDate = Convert.ToDateTime((CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(A.Deadline))).ToString());
+                                DateTime PenaltyEnd = CheckRatesRequest.StayDateRange.Start;
+                                DateTime cutDeadline = Convert.ToDateTime((CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline))).ToString());
                                 if (list.Count > 0 && count != list.Count - 1)
                                 {
                                     DateTime NextDeadline = Convert.ToDateTime((CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(list[count + 1].Deadline))));
-                                    FromDate = NextDeadline.AddDays(-1);
+                                    PenaltyEnd = NextDeadline.AddDays(-1);
                                 }
 
-                                HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cpt2, CheckRatesRequest.Agent, (ToDate != CheckRatesRequest.StayDateRange.Start ? (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(A.Deadline))) : System.DateTime.Now), FromDate, traceid, "WebbedsSunHotels", ref CancelPenalties);
+                                HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, CheckRatesRequest.Agent, (cutDeadline != CheckRatesRequest.StayDateRange.Start ? (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline))) : System.DateTime.Now), PenaltyEnd, traceid, "WebbedsSunHotels", ref CancelPenalties);
                                 count++;
                             }
                         }
@@ -713,8 +713,8 @@ namespace HotelSources
                             HotelBookingEngine.CancelPolicy.getDefaultCancelPolicy(ref cpt, CheckRatesRequest.StayDateRange.End);
                         try
                         {
-                            string Treq = Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelBookingEngine.HotelSource.WebbedSunHotel, "");
-                            var hotelroomrs = Common.Deserialize<HotelRoomRS>(Treq);
+                            string roomListXml = Audit.FetchHotelXml("Rooms/ParseRS_" + traceid + "_" + HotelBookingEngine.HotelSource.WebbedSunHotel, "");
+                            var hotelroomrs = Common.Deserialize<HotelRoomRS>(roomListXml);
                             for (int i = 0; i <= (hotelroomrs.RoomTypes.Count()) - 1; i++)
                             {
                                 if (CheckRatesRequest.Accommodation.RoomTypeCode == hotelroomrs.RoomTypes[i].RoomTypeCode)
@@ -812,8 +812,8 @@ namespace HotelSources
         private string GetBookingRQ(HotelBookRQ BookRequest)
         {
             int totAdt = 0; int totChd = 0;
-            XmlDocument PerBooK = new XmlDocument { XmlResolver = null };
-            PerBooK.LoadXml(Audit.FetchHotelXml("WebbedsSunHotels/Booking/CheckRates_RS_" + traceid, ""));
+            XmlDocument preBookDocument = new XmlDocument { XmlResolver = null };
+            preBookDocument.LoadXml(Audit.FetchHotelXml("WebbedsSunHotels/Booking/CheckRates_RS_" + traceid, ""));
             string strbookingRQ;
             for (int x = 0; x < BookRequest.Rooms.Length; x++)
             {
@@ -858,7 +858,7 @@ namespace HotelSources
             }
             strbookingRQ += "&paymentMethodId=1&creditCardType=&creditCardNumber=&creditCardHolder=&creditCardCVV2=&creditCardExpYear=&creditCardExpMonth=";
             strbookingRQ += "&customerEmail=" + QueryValue(BookRequest.EmailId) + "&invoiceRef=&commissionAmountInHotelCurrency=";
-            strbookingRQ += "&CustomerCountry=" + BookRequest.GeneralInfo.ClientNationality.ToLower() + "&b2c=0&preBookCode=" + PerBooK.SelectSingleNode("preBookResult/PreBookCode").InnerText;
+            strbookingRQ += "&CustomerCountry=" + BookRequest.GeneralInfo.ClientNationality.ToLower() + "&b2c=0&preBookCode=" + preBookDocument.SelectSingleNode("preBookResult/PreBookCode").InnerText;
             return strbookingRQ.ToString();
         }
 
@@ -899,29 +899,29 @@ namespace HotelSources
                         if (cancellationpolicylist != null && cancellationpolicylist.Count > 0)
                         {
                             int count = 0;
-                            foreach (XmlNode list in cancellationpolicylist)
+                            foreach (XmlNode policy in cancellationpolicylist)
                             {
-                                if (list.SelectSingleNode("text") != null && (list.SelectSingleNode("text")).InnerText != null)
+                                if (policy.SelectSingleNode("text") != null && (policy.SelectSingleNode("text")).InnerText != null)
                                 {
-                                    if (bookingRS.ImportantInfo == null) bookingRS.ImportantInfo += list.SelectSingleNode("text").InnerText;
-                                    else if (!bookingRS.ImportantInfo.Contains(list.SelectSingleNode("text").InnerText)) bookingRS.ImportantInfo += list.SelectSingleNode("text").InnerText;
+                                    if (bookingRS.ImportantInfo == null) bookingRS.ImportantInfo += policy.SelectSingleNode("text").InnerText;
+                                    else if (!bookingRS.ImportantInfo.Contains(policy.SelectSingleNode("text").InnerText)) bookingRS.ImportantInfo += policy.SelectSingleNode("text").InnerText;
                                 }
 
-                                if (list.SelectSingleNode("deadline") != null && list.SelectSingleNode("deadline").InnerText == "") continue;
+                                if (policy.SelectSingleNode("deadline") != null && policy.SelectSingleNode("deadline").InnerText == "") continue;
 
-                                CancelPenaltyType cpt2 = new CancelPenaltyType();
-                                cpt2.AmountPercent = new AmountPercentType();
-                                cpt2.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
-                                cpt2.AmountPercent.Percent = Convert.ToInt32(list["percentage"].InnerText);
-                                DateTime FromDate = BookingRQ.StayDateRange.Start;
-                                DateTime cutDeadline = (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(list["deadline"].InnerText)));
+                                CancelPenaltyType cancelPenalty = new CancelPenaltyType();
+                                cancelPenalty.AmountPercent = new AmountPercentType();
+                                cancelPenalty.AmountPercent.BasisType = AmountPercentTypeBasisType.PercentOfStayExclTaxes;
+                                cancelPenalty.AmountPercent.Percent = Convert.ToInt32(policy["percentage"].InnerText);
+                                DateTime PenaltyEnd = BookingRQ.StayDateRange.Start;
+                                DateTime cutDeadline = (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText)));
                                 if (cancellationpolicylist.Count > 0 && count != cancellationpolicylist.Count - 1)
                                 {
-                                    DateTime ToDate = Convert.ToDateTime((BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText))));
-                                    FromDate = ToDate.AddDays(-1);
+                                    DateTime NextDeadline = Convert.ToDateTime((BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText))));
+                                    PenaltyEnd = NextDeadline.AddDays(-1);
                                 }
 
-                                HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cpt2, BookingRQ.Agent, (cutDeadline != BookingRQ.StayDateRange.Start ? (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(list["deadline"].InnerText))) : System.DateTime.Now), FromDate, traceid, "WebbedsSunHotels", ref CancelPenalties);
+                                HotelBookingEngine.CancelPolicy.getCancelPolicyDeadLine(ref cancelPenalty, BookingRQ.Agent, (cutDeadline != BookingRQ.StayDateRange.Start ? (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText))) : System.DateTime.Now), PenaltyEnd, traceid, "WebbedsSunHotels", ref CancelPenalties);
                                 count++;
                             }
                         }
@@ -1082,8 +1082,8 @@ namespace HotelSources
         private string GetRoomType()
         {
             string response = string.Empty;
-            object obres = Core.WCFCache.Current["WBSRoomTypes"];
-            if (obres == null)
+            object cached = Core.WCFCache.Current["WBSRoomTypes"];
+            if (cached == null)
             {
                 if (GetSupplierRS("http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/GetRoomTypes?userName=" + _userName + "&password=" + _password + "&language=en ", "", ref response))
                 {
@@ -1095,7 +1095,7 @@ namespace HotelSources
                 }
             }
             else {
-                response = obres as string;
+                response = cached as string;
 
             }
 
