@@ -70,7 +70,7 @@ namespace HotelSources
                                 {
                                     Audit.SaveXml("WebbedsSunHotels/Search/RQ_" + traceid, "<HotelRequests>" + MaskPassword(RequestXml) + "</HotelRequests>");
                                     Audit.SaveXml("WebbedsSunHotels/Search/RS_" + traceid, "<HotelResults>" + ResponseXml + "</HotelResults>");
-                                    response.HotelStays = response.HotelStays.Concat(response_multi.HotelStays.ToList()).ToList();
+                                    response.HotelStays = response.HotelStays.Concat(response_multi.HotelStays).ToList();
                                     Audit.Add(traceid, EventType.Search.ToString(), "successfull supplier interation", string.Empty, "WebbedsSunHotels", true, "<HotelRequests>" + MaskPassword(RequestXml) + "</HotelRequests>", "<HotelResults>" + ResponseXml + "</HotelResults>", SupplierCount, ParseCount);
                                 }
                             }
@@ -204,11 +204,11 @@ namespace HotelSources
             #region PaxDetail
             foreach (var room in request.Rooms)
             {
-                Adults += Convert.ToInt32(room.GuestCounts.Where(a => a.PaxCode == "10").First().Count);
+                Adults += room.GuestCounts.Where(a => a.PaxCode == "10").First().Count;
                 var chd = room.GuestCounts.Where(x => x.PaxCode == "8").FirstOrDefault();
                 if (chd != null)
                 {
-                    Childs += Convert.ToInt32(chd.Count);
+                    Childs += chd.Count;
                     ChildAge += (string.IsNullOrEmpty(ChildAge) ? "" : ",") + chd.Age;
                 }
             }
@@ -226,7 +226,7 @@ namespace HotelSources
             if (Childs > 0) strRQ += "childrenAges=" + ChildAge + "&"; else strRQ += "childrenAges=&";
             strRQ += "infant=0&sortBy=&sortOrder=&exactDestinationMatch=&blockSuperdeal=&showTransfer=&mealIds=&showCoordinates=&showReviews=&referencePointLatitude=&referencePointLongitude=&maxDistanceFromReferencePoint=&minStarRating=&maxStarRating=&featureIds=&minPrice=&maxPrice=&themeIds=&excludeSharedRooms=&excludeSharedFacilities=&prioritizedHotelIds=&totalRoomsInBatch=&paymentMethodId=&CustomerCountry=" + _searchRequest.GeneralInfo.ClientNationality + "&b2c=0";
             #endregion
-            return strRQ.ToString();
+            return strRQ;
         }
 
         private void GetSearchRS(string searchRS, ref HotelSearchRS response, ref int SupplierCount, ref int ParseCount)
@@ -324,7 +324,7 @@ namespace HotelSources
                             {
                                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                                 {
-                                    DataRow dr = ds.Tables[0].Select("HotelCode='" + xNode.SelectSingleNode("hotel.id").InnerText.Replace("'", "''") + "'").Cast<DataRow>().ToList().FirstOrDefault();
+                                    DataRow dr = ds.Tables[0].Select("HotelCode='" + xNode.SelectSingleNode("hotel.id").InnerText.Replace("'", "''") + "'").FirstOrDefault();
                                     if (dr != null)
                                     {
                                         Hotel.BasicPropertyInfo.HotelName = Convert.ToString(dr["HotelName"]);
@@ -372,8 +372,8 @@ namespace HotelSources
                                         if (TotalPrice == 0 || TotalPrice > Convert.ToDecimal(RoomRate))
                                         {
                                             if (xRoom.SelectSingleNode("cancellation_policies/cancellation_policy/deadline") != null && xRoom.SelectSingleNode("cancellation_policies/cancellation_policy/deadline").InnerText != "")
-                                                cutDeadline = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-int.Parse(xRoom.SelectNodes("cancellation_policies/cancellation_policy")[0].SelectSingleNode("deadline").InnerText));
-                                            else cutDeadline = Convert.ToDateTime(System.DateTime.Now);
+                                                cutDeadline = _searchRequest.Request.StayDateRange.Start.AddHours(-int.Parse(xRoom.SelectNodes("cancellation_policies/cancellation_policy")[0].SelectSingleNode("deadline").InnerText));
+                                            else cutDeadline = System.DateTime.Now;
 
                                             BedType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(MealDesc);
                                             if (Hotel.BasicPropertyInfo.BedType == null || !Hotel.BasicPropertyInfo.BedType.Contains(BedType)) Hotel.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(Hotel.BasicPropertyInfo.BedType) ? "," : "") + BedType;
@@ -524,7 +524,7 @@ namespace HotelSources
                                                     DateTime cutDeadline = (_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText)));
                                                     if (cancellationpolicylist.Count > 0 && count != cancellationpolicylist.Count - 1)
                                                     {
-                                                        DateTime NextDeadline = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText)));
+                                                        DateTime NextDeadline = _searchRequest.Request.StayDateRange.Start.AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText)));
                                                         PenaltyEnd = NextDeadline.AddDays(-1);
                                                     }
 
@@ -536,7 +536,7 @@ namespace HotelSources
                                                 cpt.CancelPenalties = CancelPenalties.ToArray();
                                             else
                                                 HotelBookingEngine.CancelPolicy.getDefaultCancelPolicy(ref cpt, _searchRequest.Request.StayDateRange.End);
-                                            cpt.CancelPenalties.ToList().Where(x => x.AmountPercent != null).ToList().ForEach(x => { x.AmountPercent.Amount = Convert.ToDecimal(roomtype.TotalPrice); x.AmountPercent.Percent = 0; x.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedValue; });
+                                            cpt.CancelPenalties.Where(x => x.AmountPercent != null).ToList().ForEach(x => { x.AmountPercent.Amount = roomtype.TotalPrice; x.AmountPercent.Percent = 0; x.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedValue; });
 
                                             roomtype.CancelPolicies = cpt;
 
@@ -640,9 +640,9 @@ namespace HotelSources
             strRQ += "checkInDate=" + CheckRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkOutDate=" + CheckRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "&";
             strRQ += "roomId=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[0] + "&";
             strRQ += "rooms=" + CheckRequest.Rooms.Count().ToString() + "&";
-            strRQ += "adults=" + Adults.ToString() + "&children=" + (Childs == 0 ? 0.ToString() + "&childrenAges=" : Childs.ToString() + "&childrenAges=" + ChildAge) + "&infant=0&";
+            strRQ += "adults=" + Adults.ToString() + "&children=" + (Childs == 0 ? "0&childrenAges=" : Childs.ToString() + "&childrenAges=" + ChildAge) + "&infant=0&";
             strRQ += "mealId=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[1] + "&CustomerCountry=" + CheckRequest.GeneralInfo.ClientNationality + "&b2c=0&searchPrice=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[2];
-            return strRQ.ToString();
+            return strRQ;
         }
 
         private string CheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
@@ -695,10 +695,10 @@ namespace HotelSources
                                     supplierdeadline = (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline))).ToString();
 
                                 DateTime PenaltyEnd = CheckRatesRequest.StayDateRange.Start;
-                                DateTime cutDeadline = Convert.ToDateTime((CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline))).ToString());
+                                DateTime cutDeadline = (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy.Deadline)));
                                 if (list.Count > 0 && count != list.Count - 1)
                                 {
-                                    DateTime NextDeadline = Convert.ToDateTime((CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(list[count + 1].Deadline))));
+                                    DateTime NextDeadline = (CheckRatesRequest.StayDateRange.Start).AddHours(-(Convert.ToInt32(list[count + 1].Deadline)));
                                     PenaltyEnd = NextDeadline.AddDays(-1);
                                 }
 
@@ -736,7 +736,7 @@ namespace HotelSources
                         }
                         response.TotalAmount = Math.Round(finalAmt, 2).ToString();
 
-                        cpt.CancelPenalties.ToList().Where(x => x.AmountPercent != null).ToList().ForEach(x => { x.AmountPercent.Amount = Convert.ToDecimal(response.TotalAmount); x.AmountPercent.Percent = 0; x.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedValue; });
+                        cpt.CancelPenalties.Where(x => x.AmountPercent != null).ToList().ForEach(x => { x.AmountPercent.Amount = Convert.ToDecimal(response.TotalAmount); x.AmountPercent.Percent = 0; x.AmountPercent.BasisType = AmountPercentTypeBasisType.FixedValue; });
 
                         response.CancelPolicies = cpt;
                         response.Status = HotelBookingEngine.HotelBookingStatus.Success.ToString();
@@ -783,7 +783,7 @@ namespace HotelSources
                 }
                 string ActionUrl = "http://book.fitruums.com/1/PostGet/Booking.asmx/";
 
-                if (strbookingRQ != string.Empty && System.Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(strbookingRQ, ActionUrl, ref bookingRS))
+                if (strbookingRQ != string.Empty && ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(strbookingRQ, ActionUrl, ref bookingRS))
                 {
                     try
                     {
@@ -801,7 +801,7 @@ namespace HotelSources
                     Audit.HotelBookingLog(traceid, EventType.Book.ToString(), "exception while supplier booking interation", "Request:-" + MaskPassword(strbookingRQ) + " Response:-" + bookingRS, "WebbedsSunHotels", false);
                 }
                 Audit.SaveXml("WebbedsSunHotels/Booking/RS_" + traceid, bookingRS);
-                if (System.Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1") Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "WebbedsSunHotels");
+                if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1") Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "WebbedsSunHotels");
 
             }
             else Audit.HotelBookingLog(traceid, EventType.Book.ToString(), "Credentials Not Found", "", "WebbedsSunHotels", false);
@@ -827,7 +827,7 @@ namespace HotelSources
             strbookingRQ += "Book?userName=" + _userName + "&password=" + _password + "&currency=" + BookRequest.GeneralInfo.RequestedCurrency + "&language=en&email=" + QueryValue(BookRequest.EmailId) + "&";
             strbookingRQ += "checkInDate=" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "&checkOutDate=" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "&";
             strbookingRQ += "roomId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[0] + "&rooms=" + BookRequest.Rooms.Length.ToString() + "&";
-            strbookingRQ += "adults=" + totAdt.ToString() + "&children=" + totChd.ToString() + "&infant=0&yourRef=" + QueryValue(Convert.ToString(BookRequest.FileBookingId)) + "&specialrequest=" + QueryValue(BookRequest.Remarks) + "&";
+            strbookingRQ += "adults=" + totAdt.ToString() + "&children=" + totChd.ToString() + "&infant=0&yourRef=" + QueryValue(BookRequest.FileBookingId) + "&specialrequest=" + QueryValue(BookRequest.Remarks) + "&";
             strbookingRQ += "mealId=" + BookRequest.Accommodation.RoomTypeCode.Split('|')[1];
             int countAdults = 1; int countChilds = 1;
             for (int I = 0; I < BookRequest.Rooms.Length; I++)
@@ -859,7 +859,7 @@ namespace HotelSources
             strbookingRQ += "&paymentMethodId=1&creditCardType=&creditCardNumber=&creditCardHolder=&creditCardCVV2=&creditCardExpYear=&creditCardExpMonth=";
             strbookingRQ += "&customerEmail=" + QueryValue(BookRequest.EmailId) + "&invoiceRef=&commissionAmountInHotelCurrency=";
             strbookingRQ += "&CustomerCountry=" + BookRequest.GeneralInfo.ClientNationality.ToLower() + "&b2c=0&preBookCode=" + preBookDocument.SelectSingleNode("preBookResult/PreBookCode").InnerText;
-            return strbookingRQ.ToString();
+            return strbookingRQ;
         }
 
         private string GetBookingRS(string BookingRS, HotelBookRQ BookingRQ, ref bool status)
@@ -917,7 +917,7 @@ namespace HotelSources
                                 DateTime cutDeadline = (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(policy["deadline"].InnerText)));
                                 if (cancellationpolicylist.Count > 0 && count != cancellationpolicylist.Count - 1)
                                 {
-                                    DateTime NextDeadline = Convert.ToDateTime((BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText))));
+                                    DateTime NextDeadline = (BookingRQ.StayDateRange.Start).AddHours(-(Convert.ToInt32(cancellationpolicylist[count + 1]["deadline"].InnerText)));
                                     PenaltyEnd = NextDeadline.AddDays(-1);
                                 }
 
@@ -957,16 +957,16 @@ namespace HotelSources
                 string responseFromServer = string.Empty; traceid = CancelRequest.TraceId;
                 try
                 {
-                    string postData = "CancelBooking?userName=" + _userName + "&password=" + _password + "&bookingID=" + QueryValue(Convert.ToString(CancelRequest.SupplierRef)) + "&language=en ";
-                    Audit.SaveXml("WebbedsSunHotels/Cancel/RQ_" + traceid, MaskPassword(postData.ToString()));
+                    string postData = "CancelBooking?userName=" + _userName + "&password=" + _password + "&bookingID=" + QueryValue(CancelRequest.SupplierRef) + "&language=en ";
+                    Audit.SaveXml("WebbedsSunHotels/Cancel/RQ_" + traceid, MaskPassword(postData));
                     string ActionUrl = "http://book.fitruums.com/1/PostGet/Booking.asmx/";
 
-                    if (GetSupplierRS(postData.ToString(), ActionUrl, ref responseFromServer))
+                    if (GetSupplierRS(postData, ActionUrl, ref responseFromServer))
                     {
                         try
                         {
                             Audit.SaveXml("WebbedsSunHotels/Cancel/RS_" + traceid, responseFromServer);
-                            if (System.Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1") Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "WebbedsSunHotels");
+                            if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1") Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "WebbedsSunHotels");
 
                             XmlDocument xmlDoc = new XmlDocument { XmlResolver = null };
                             xmlDoc.LoadXml(responseFromServer.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "").Replace("xmlns=\"http://parsec.es/hotelapi/OTA2014Compact\"", "").Replace("xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", "").Replace("xmlns=\"http://book.fitruums.com/1/\"", ""));
