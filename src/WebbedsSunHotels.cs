@@ -261,31 +261,12 @@ namespace HotelSources
                         if (!dbCache.ContainsKey(code)) dbCache[code] = dr; // first win
                     }
                 }
-                HashSet<string> responseMeals = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                if (!string.IsNullOrEmpty(response.Filter.Meals))
-                {
-                    foreach (var m in response.Filter.Meals.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                        responseMeals.Add(m.Trim());
-                }
-
-                HashSet<string> allowedMealType = null;
-
-                if (!string.IsNullOrEmpty(_searchRequest.Request.MealType))
-                {
-                    allowedMealType = new HashSet<string>(
-                        _searchRequest.Request.MealType.ToUpper().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries),
-                        StringComparer.OrdinalIgnoreCase
-                    );
-                }
-
                 DataSet ds = new DataSet();
                 searchRS = searchRS.Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", string.Empty).Replace("xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", string.Empty).Replace("xmlns=\"http://search.fitruums.com/1/\"", string.Empty);
                 XmlDocument xmldoc = new XmlDocument { XmlResolver = null };
                 xmldoc.LoadXml(searchRS);
                 if (!string.IsNullOrEmpty(searchRS))
                 {
-                    List<HotelStay> HotelList = new List<HotelStay>();
-
                     decimal TotalPrice;
                     TotalPrice = default(decimal);
                     string RoomRate = string.Empty;
@@ -293,7 +274,6 @@ namespace HotelSources
                     string BedType = string.Empty;
 
 
-                    List<string> roomMinAmountPrice = new List<string>();
                     XmlNodeList xList = xmldoc.DocumentElement.SelectNodes("//searchresult/hotels/hotel");
                     SupplierCount += xList.Count;
 
@@ -414,10 +394,6 @@ namespace HotelSources
                 xmldoc.LoadXml(GetRoomType());
                 var arrKey = hotelId.Split('|');
                 HotelRoomRS hotelroomrs = new HotelRoomRS();
-                var roomtypes = new List<RoomsType>();
-                var hotelroom = new List<HotelRoomRS>();
-                List<RoomsType> lstRoomTypeResponse = new List<RoomsType>();
-                List<RoomsType> lstRoomTypeDB = new List<RoomsType>();
                 XmlDocument searchDocument = new XmlDocument { XmlResolver = null };
                 pPriceRS = pPriceRS.Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", string.Empty).Replace("xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", string.Empty).Replace("xmlns=\"http://search.fitruums.com/1/\"", string.Empty);
                 searchDocument.LoadXml(pPriceRS.Replace("<?xml version='1.0' encoding='utf-8'?>", "").Replace("xmlns=\"http://parsec.es/hotelapi/OTA2014Compact\"", ""));
@@ -425,7 +401,6 @@ namespace HotelSources
                 hotelroomrs.TransactionIdentifier = traceid;
                 hotelroomrs.TimeStamp = System.DateTime.Now;
                 hotelroomrs.SourceId = (int)HotelBookingEngine.HotelSource.WebbedSunHotel;
-                var request = _searchRequest.Request;
                 BasicAmenity amenity = new BasicAmenity();
                 string strOtherAmenities = string.Empty;
                 XmlNode hotel = searchDocument.SelectSingleNode("//searchresult/hotels/hotel");
@@ -680,7 +655,7 @@ namespace HotelSources
                             int count = 0;
                             foreach (var policy in list)
                             {
-                                if (policy.Text != null && policy.Text != null)
+                                if (policy.Text != null)
                                 {
                                     if (response.ImportantInfo == null) response.ImportantInfo += policy.Text;
                                     else if (!response.ImportantInfo.Contains(policy.Text)) response.ImportantInfo += "<br/>" + policy.Text;
