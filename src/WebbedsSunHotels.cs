@@ -49,7 +49,8 @@ namespace HotelSources
 
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.WebbedsSunHotelsCode.Split(','), (CityCode) =>
                                 {
-                                    string strRQ_multi = GetSearchRQ(CityCode); string searchRS = string.Empty;
+                                    string strRQ_multi = GetSearchRQ(CityCode);
+                                    string searchRS = string.Empty;
                                     if (GetSupplierRS(strRQ_multi, HotelActionURL, ref searchRS))
                                     {
                                         lock (response_multi.HotelStays)
@@ -226,7 +227,7 @@ namespace HotelSources
             if (Childs > 0) strRQ += "childrenAges=" + ChildAge + "&"; else strRQ += "childrenAges=&";
             strRQ += "infant=0&sortBy=&sortOrder=&exactDestinationMatch=&blockSuperdeal=&showTransfer=&mealIds=&showCoordinates=&showReviews=&referencePointLatitude=&referencePointLongitude=&maxDistanceFromReferencePoint=&minStarRating=&maxStarRating=&featureIds=&minPrice=&maxPrice=&themeIds=&excludeSharedRooms=&excludeSharedFacilities=&prioritizedHotelIds=&totalRoomsInBatch=&paymentMethodId=&CustomerCountry=" + _searchRequest.GeneralInfo.ClientNationality + "&b2c=0";
             #endregion
-            return strRQ;
+            return strRQ.ToString();
         }
 
         private void GetSearchRS(string searchRS, ref HotelSearchRS response, ref int SupplierCount, ref int ParseCount)
@@ -617,7 +618,7 @@ namespace HotelSources
             strRQ += "rooms=" + CheckRequest.Rooms.Count().ToString() + "&";
             strRQ += "adults=" + Adults.ToString() + "&children=" + (Childs == 0 ? "0&childrenAges=" : Childs.ToString() + "&childrenAges=" + ChildAge) + "&infant=0&";
             strRQ += "mealId=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[1] + "&CustomerCountry=" + CheckRequest.GeneralInfo.ClientNationality + "&b2c=0&searchPrice=" + CheckRequest.Accommodation.RoomTypeCode.Split('|')[2];
-            return strRQ;
+            return strRQ.ToString();
         }
 
         private string CheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
