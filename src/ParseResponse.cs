@@ -18,7 +18,7 @@ namespace HotelSources
 
     public class Note
         {
-        [XmlIgnore]
+        [XmlElement()]
         public List<string> Text { get; set; }
     }
 
@@ -38,7 +38,7 @@ namespace HotelSources
 
     public class CancellationPolicies
         {
-        [XmlIgnore]
+        [XmlElement()]
         public List<CancellationPolicy> CancellationPolicy { get; set; }
     }
 

@@ -32,9 +32,13 @@ namespace BackEnd.Tests
 
             Assert.Equal("Success", checkRates.Status);
             Assert.Equal("286.50", checkRates.TotalAmount);
+            Assert.StartsWith("Sea view on request.<br/>", checkRates.ImportantInfo);
+            Assert.Contains("50% of the stay is charged from 72 hours before arrival.", checkRates.ImportantInfo);
+            DateTime[] starts = { Requests.CheckIn.AddHours(-72).AddDays(-2), Requests.CheckIn.AddHours(-24).AddDays(-2) };
+            Assert.Equal(starts, checkRates.CancelPolicies.CancelPenalties.Select(penalty => penalty.Start));
             Assert.All(checkRates.CancelPolicies.CancelPenalties, penalty => Assert.Equal(286.50m, penalty.AmountPercent.Amount));
             HotelRoomRS saved = Common.Deserialize<HotelRoomRS>(Audit.FetchHotelXml("Rooms/ParseRS_" + booking.TraceId + "_WebbedSunHotel", string.Empty));
-            Assert.Single(saved.RoomTypes.Single(room => room.RoomTypeCode == booking.Accommodation.RoomTypeCode).CancelPolicies.CancelPenalties);
+            Assert.Equal(starts, saved.RoomTypes.Single(room => room.RoomTypeCode == booking.Accommodation.RoomTypeCode).CancelPolicies.CancelPenalties.Select(penalty => penalty.Start));
         }
 
         [Fact]
