@@ -1089,7 +1089,7 @@ namespace HotelSources
                 doc.RemoveChild(xmlDeclaration);
             }
 
-            foreach (XmlAttribute attr in doc.DocumentElement.Attributes)
+            foreach (XmlAttribute attr in doc.DocumentElement.Attributes.Cast<XmlAttribute>().ToList())
             {
                 if (attr.Name.StartsWith("xmlns"))
                 {

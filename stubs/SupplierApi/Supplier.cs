@@ -41,7 +41,10 @@ namespace SupplierApi
         public XElement GetRoomTypes(IQueryCollection query)
         {
             CheckAccount(query);
-            return new XElement("roomTypes", inventory.Elements("RoomType").Select(roomType =>
+            // The root declares the xsi and xsd prefixes, which the adapter takes off before it reads the room types.
+            return new XElement("roomTypes",
+                new XAttribute(XNamespace.Xmlns + "xsi", "http://www.w3.org/2001/XMLSchema-instance"), new XAttribute(XNamespace.Xmlns + "xsd", "http://www.w3.org/2001/XMLSchema"),
+                inventory.Elements("RoomType").Select(roomType =>
                 new XElement("roomType", new XElement("id", (string)roomType.Attribute("Id")), new XElement("name", (string)roomType.Attribute("Name")))));
         }
 
