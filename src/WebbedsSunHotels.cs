@@ -18,7 +18,7 @@ namespace HotelSources
     {
         #region HotelSearch
         HotelSearchRQ _searchRequest;
-        public static string _userName = string.Empty; public static string _password = string.Empty; public static string HotelActionURL = "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/";
+        public string _userName = string.Empty; public string _password = string.Empty; public static string HotelActionURL = "http://search.fitruums.com/1/PostGet/NonStaticXMLAPI.asmx/";
         string traceid = string.Empty;
 
         public WebbedsSunHotels()

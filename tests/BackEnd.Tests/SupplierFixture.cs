@@ -29,7 +29,7 @@ namespace BackEnd.Tests
         }
     }
 
-    // One collection: the adapter keeps the supplier account in static fields, so the tests run one at a time.
+    // One collection: the tests share the one stand-in that the HTTP stack's proxy points at.
     [CollectionDefinition("Supplier")]
     public class SupplierCollection : ICollectionFixture<SupplierFixture>
     {
